@@ -43,7 +43,7 @@ namespace PigmentsCore.Domains.Colors
 
             // No migrations are registered, so version 1 is treated as current for every colour
             // library file.
-            MigrationManager migrationManager = new MigrationManager(migrations: Array.Empty<ILibraryMigration>(), currentVersion: 1);
+            MigrationManager migrationManager = new MigrationManager(migrations: Array.Empty<ILibraryMigration>(), targetVersion: 1);
 
             LibraryFileManager fileManager = new LibraryFileManager(serializer, migrationManager, paths);
 
