@@ -52,12 +52,15 @@ namespace PigmentsCore.Domains.Colors
             GradientParams[index] = Clamp01(param);
         }
         /// <summary>
-        /// Only the parameters are reversed, not the colors, so each color is paired with the
-        /// mirrored position's parameter, and the parameter list is left in descending order.
+        /// Mirrors each stop's parameter (p becomes 1 - p) while the colors stay where they are, so
+        /// the parameter list is left in descending order.
         /// </summary>
         public void ReverseGradient()
         {
-            GradientParams.Reverse();
+            for (int i = 0; i < GradientParams.Count; i++)
+            {
+                GradientParams[i] = 1.0 - GradientParams[i];
+            }
         }
         /// <summary>
         /// An empty gradient yields opaque black. Inputs are clamped to 0..1, and anything outside

@@ -168,8 +168,9 @@ namespace PigmentsCore.Domains.Colors
                 throw new InvalidOperationException($"Destination library '{destinationLibraryName}' already exists.");
 
             var sourceDictionary = GetLibrary(sourceLibraryName);
-            // A shallow copy: both libraries hold the same ColorData objects.
-            var copiedDictionary = new ConcurrentDictionary<string, ColorData>(sourceDictionary);
+            // Each color is cloned, so changes in one library do not reach the other.
+            var copiedDictionary = new ConcurrentDictionary<string, ColorData>(
+                sourceDictionary.ToDictionary(kvp => kvp.Key, kvp => (ColorData)kvp.Value.Clone()));
 
             _libraries[destinationLibraryName] = copiedDictionary;
             

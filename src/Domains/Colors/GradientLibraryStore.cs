@@ -349,11 +349,16 @@ namespace PigmentsCore.Domains.Colors
                 throw new ArgumentException("New gradient name cannot be null or whitespace.", nameof(newName));
 
             var library = GetActiveGradientLibrary();
-            // The old entry is removed before the new name is checked. On a name clash the method
-            // returns false with the gradient already dropped from memory. Nothing is persisted,
-            // so the file still has it until the next save.
-            if (!library.TryRemove(oldName, out var gradient) || library.ContainsKey(newName))
+            // The old entry is removed before the new name is checked, so on a name clash it is
+            // put back under its old name and nothing is saved.
+            if (!library.TryRemove(oldName, out var gradient))
                 return false;
+
+            if (library.ContainsKey(newName))
+            {
+                library[oldName] = gradient;
+                return false;
+            }
 
             gradient.Name = newName;
             library[newName] = gradient;

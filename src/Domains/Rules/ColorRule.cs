@@ -80,7 +80,7 @@ namespace PigmentsCore.Domains.Rules
         /// <summary>
         /// Serializable color information, including name and components (R, G, B, A).
         /// </summary>
-        [JsonProperty("colorData")]
+        [JsonProperty("colorData", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public ColorData ColorData
         {
             // The serialized name is always ColorName, not any name the color may carry.

@@ -197,11 +197,10 @@ namespace PigmentsCore.Domains.Rules
                 }
                 else
                 {
-                    // A new rule is added only when its color exists in the library, and it is
-                    // always enabled regardless of the enabled argument. The file is still saved
-                    // below when nothing was added.
+                    // A new rule is added only when its color exists in the library. The file is
+                    // still saved below when nothing was added.
                     if (ColorStore.Instance.TryGetColorFromLibrary(library, colorName, out ColorData? cd) && cd != null)
-                        _rules.Add(new ColorRule(prefix, colorName, library, cd.ToDrawingColor(), true));
+                        _rules.Add(new ColorRule(prefix, colorName, library, cd.ToDrawingColor(), enabled));
                 }
 
                 SaveDto(new RuleFileDto { Version = _currentVersion, Rules = _rules });

@@ -24,7 +24,7 @@ namespace PigmentsCore.Domains.Shortcut
         /// <summary>
         /// Serializable color information, including name and components (R, G, B, A).
         /// </summary>
-        [JsonProperty("colorData")]
+        [JsonProperty("colorData", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public ColorData ColorData
         {
             // The color name is taken from ColorName, not from the color, so the serialized name
