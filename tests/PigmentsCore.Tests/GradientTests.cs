@@ -69,6 +69,20 @@ namespace PigmentsCore.Tests
         }
 
         [Fact]
+        public void J4_AnUnreadableLibraryFileIsNotOverwritten()
+        {
+            var paths = new GradientLibraryPaths(Path.Combine(Root, "J4Unreadable"));
+            string file = paths.GradientLibraryFile("DefaultGradientLib");
+            File.WriteAllText(file, "{ not json");
+
+            var store = new GradientLibraryMemoryStore(
+                new GradientLibraryFileManager(new FileGradientLibrarySerializer(), paths), "DefaultGradientLib");
+
+            Assert.Equal("{ not json", File.ReadAllText(file));
+            Assert.Equal(12, store.GetAllGradientFromLibrary("DefaultGradientLib").Count);
+        }
+
+        [Fact]
         public void J5_StopsAreKeptSortedUpdatedRemovedAndEvaluated()
         {
             var gradient = TwoStops(Color("black", 0, 0, 0), 1, Color("white", 200, 100, 50), 0);

@@ -57,7 +57,8 @@ namespace PigmentsCore.Domains.Colors
 
         public IReadOnlyDictionary<string, ColorData> GetAllColors() => new Dictionary<string, ColorData>(GetActiveLibrary());
         public bool TryGetColor(string colorName, out ColorData color) => GetActiveLibrary().TryGetValue(colorName, out color);
-        public List<ColorData> GetAllColorFromLib(string libraryName) => GetLibrary(libraryName).Values.ToList();
+        public List<ColorData> GetAllColorFromLib(string libraryName) =>
+            LibraryExists(libraryName) ? GetLibrary(libraryName).Values.ToList() : new List<ColorData>();
         public bool HasColor(string colorName) => GetActiveLibrary().ContainsKey(colorName);
 
         public void SaveColor(string colorName, ColorData color)

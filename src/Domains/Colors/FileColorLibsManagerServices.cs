@@ -137,12 +137,13 @@ namespace PigmentsCore.Domains.Colors
             }
 
             var dto = _serializer.Load(path);
+            int loadedVersion = dto.Version;
             dto = _migrator.Migrate(dto);
 
-            // ensure version is current and persist if it changed
-            if (dto.Version != CurrentVersion)
+            // persist once a migration has brought the file to the current version; a file with
+            // no migration path, or from a newer version, is left as it is
+            if (dto.Version == CurrentVersion && loadedVersion != CurrentVersion)
             {
-                dto.Version = CurrentVersion;
                 SaveLibrary(libraryName, dto);
             }
 

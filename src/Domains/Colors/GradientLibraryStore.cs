@@ -122,9 +122,10 @@ namespace PigmentsCore.Domains.Colors
                 throw new FileNotFoundException($"Gradient library file '{libraryName}' does not exist.");
 
             var dto = _serializer.Load(path);
-            // Any other version is simply relabelled and written back. The content is not
-            // transformed, so loading has a disk-write side effect.
-            if (dto.Version != CurrentVersion)
+            // An older version is simply relabelled and written back. The content is not
+            // transformed, so loading has a disk-write side effect. A file from a newer version
+            // is left as it is.
+            if (dto.Version < CurrentVersion)
             {
                 dto.Version = CurrentVersion;
                 SaveGradientLibrary(libraryName, dto);
@@ -174,7 +175,10 @@ namespace PigmentsCore.Domains.Colors
                 Gradients = new Dictionary<string, ColorGradient>(GradientLibrary.Gradients)
             };
 
-            SaveGradientLibrary(libraryName, defaultLibraryDto);
+            // A file that exists but could not be loaded is kept, not overwritten with the
+            // built-in gradients.
+            if (!GradientLibraryExists(libraryName))
+                SaveGradientLibrary(libraryName, defaultLibraryDto);
             return defaultLibraryDto;
         }
     }

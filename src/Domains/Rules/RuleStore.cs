@@ -126,13 +126,13 @@ namespace PigmentsCore.Domains.Rules
                 // A corrupt file makes the first Instance access throw.
                 var dto = _serializer.Load(_filePath);
                 dto = _migrator.Migrate(dto);
-                _rules = dto.Rules;
+                _rules = dto.Rules ?? new List<ColorRule>();
                 // Always persist in the new format after migration sweep
-                if (dto.Version != _currentVersion)
+                if (dto.Version < _currentVersion)
                 {
 
                     // With no steps registered, this only stamps an older file as version 1 while
-                    // keeping its rules as they are.
+                    // keeping its rules as they are. A file from a newer version is left as it is.
                     SaveDto(new RuleFileDto { Version = _currentVersion, Rules = _rules });
                 }
             }
@@ -163,10 +163,18 @@ namespace PigmentsCore.Domains.Rules
         /// </remarks>
         public void RefreshFromFile()
         {
-            // The list is replaced without the lock, with no migration, and with no null check on
-            // Rules.
+            // The list is replaced under the write lock, with no migration; a file whose rules
+            // are null gives an empty list.
             var dto = _serializer.Load(_filePath);
-            _rules = dto.Rules;
+            _lock.EnterWriteLock();
+            try
+            {
+                _rules = dto.Rules ?? new List<ColorRule>();
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
 

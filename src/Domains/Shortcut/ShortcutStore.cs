@@ -139,11 +139,11 @@ namespace PigmentsCore.Domains.Shortcut
                 _assignments = new ConcurrentDictionary<string, ColorShortcut>(
                     dto.Shortcuts.ToDictionary(s => s.Shortcut, s => s));
                 // Always persist in the new format after migration sweep
-                if (dto.Version != _currentVersion)
+                if (dto.Version < _currentVersion)
                 {
-                    // The save happens only when the version differs, for example a version 0 file
+                    // The save happens only when the version is older, for example a version 0 file
                     // with no registered steps. That file is rewritten as version 1 with its
-                    // shortcuts unchanged.
+                    // shortcuts unchanged; a file from a newer version is left as it is.
                     var migratedDto = new ShortcutFileDto
                     {
                         Version = _currentVersion,
@@ -197,11 +197,19 @@ namespace PigmentsCore.Domains.Shortcut
         /// </summary>
         public void RefreshFromFile()
         {
-            // This method swaps in a new dictionary without taking the lock and without migrating.
+            // This method swaps in a new dictionary under the write lock, without migrating.
             // Duplicate shortcuts in the file throw here.
             var dto = _serializer.Load(_filePath);
-            _assignments = new ConcurrentDictionary<string, ColorShortcut>(
-                dto.Shortcuts.ToDictionary(s => s.Shortcut, s => s));
+            _lock.EnterWriteLock();
+            try
+            {
+                _assignments = new ConcurrentDictionary<string, ColorShortcut>(
+                    dto.Shortcuts.ToDictionary(s => s.Shortcut, s => s));
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
 
 
