@@ -96,7 +96,7 @@ namespace PigmentsCore.Domains.Colors
         /// </summary>
         public Dictionary<string, GradientLibraryFileDto> LoadAllGradientLibraries()
         {
-            var collections = new Dictionary<string, GradientLibraryFileDto>();
+            var libraries = new Dictionary<string, GradientLibraryFileDto>();
             var libraryNames = _paths.AllGradientLibraryNames();
 
             foreach (var libraryName in libraryNames)
@@ -104,14 +104,14 @@ namespace PigmentsCore.Domains.Colors
                 try
                 {
                     var library = LoadGradientLibrary(libraryName);
-                    collections[libraryName] = library;
+                    libraries[libraryName] = library;
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return collections;
+            return libraries;
         }
 
         public GradientLibraryFileDto LoadGradientLibrary(string libraryName)
@@ -269,17 +269,17 @@ namespace PigmentsCore.Domains.Colors
 
         private void LoadAllGradientLibrariesIntoMemory()
         {
-            var allCollections = _fileManager.LoadAllGradientLibraries();
+            var allLibraries = _fileManager.LoadAllGradientLibraries();
 
-            foreach (var collection in allCollections)
+            foreach (var library in allLibraries)
             {
                 var concurrent = new ConcurrentDictionary<string, ColorGradient>();
-                foreach (var colorEntry in collection.Value.Gradients)
+                foreach (var gradientEntry in library.Value.Gradients)
                 {
-                    concurrent[colorEntry.Key] = colorEntry.Value;
+                    concurrent[gradientEntry.Key] = gradientEntry.Value;
                 }
 
-                _gradientLibraries[collection.Key] = concurrent;
+                _gradientLibraries[library.Key] = concurrent;
             }
         }
 
