@@ -20,9 +20,9 @@ namespace PigmentsCore.Domains.Rules
         /// <param name="prefix">The group name prefix.</param>
         /// <param name="colorName">The color name to assign.</param>
         /// <param name="library">The library of the color.</param>
-        /// <param name="FallbackColor">The color used when the library color is not available.</param>
+        /// <param name="fallbackColor">The color used when the library color is not available.</param>
         /// <param name="isEnabled">Whether the rule is enabled.</param>
-        public ColorRule(string prefix, string colorName, string library, System.Drawing.Color FallbackColor, bool isEnabled = true)
+        public ColorRule(string prefix, string colorName, string library, System.Drawing.Color fallbackColor, bool isEnabled = true)
         {
             // Prefix, ColorName and Library stay null when the parameterless constructor is used
             // and JSON does not supply them.
@@ -30,7 +30,7 @@ namespace PigmentsCore.Domains.Rules
             ColorName = colorName;
             Library = library;
             IsEnabled = isEnabled;
-            Color = FallbackColor;
+            Color = fallbackColor;
         }
 
         /// <summary>
