@@ -113,7 +113,7 @@ namespace PigmentsCore.Core
             string backupDir = Path.Combine(
                 appDir,
                 "Backup",
-                $"{DateTime.Now.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture)}"
+                DateTime.Now.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture)
             );
 
             Directory.CreateDirectory(backupDir);

@@ -194,7 +194,7 @@ namespace PigmentsCore.Domains.Colors
             {
                 Version = CurrentVersion,
                 Name = libraryName,
-                Colors = PigmentsCore.Domains.Colors.ColorStandardLibs.SoftPastels //Hardcoded Starter colors
+                Colors = ColorStandardLibs.SoftPastels //Hardcoded Starter colors
             };
             SaveLibrary(libraryName, dto);
             return dto;

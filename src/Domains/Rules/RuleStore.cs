@@ -96,7 +96,7 @@ namespace PigmentsCore.Domains.Rules
         private static readonly Lazy<RuleStore> _instance = new Lazy<RuleStore>(() =>
             new RuleStore(
                 new FileRuleSerializer(),
-                new RuleMigrationManager(Enumerable.Empty<IRuleMigration>(), 1), // register migrations here if any
+                new RuleMigrationManager(Enumerable.Empty<IRuleMigration>(), _currentVersion), // register migrations here if any
                 new RulePaths(PigmentPaths.GetOrCreateApplicationDataPath()).File));
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace PigmentsCore.Domains.Rules
                 return false;
 
             // It's the legacy array. Build the new rule set.
-            List<ColorRule>? oldRules = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ColorRule>>(jsonText);
+            List<ColorRule>? oldRules = JsonConvert.DeserializeObject<List<ColorRule>>(jsonText);
             if (oldRules == null)
                 return false;
 
@@ -342,7 +342,7 @@ namespace PigmentsCore.Domains.Rules
             {
                 // A file manager is built for every rule, so ColorPresets is loaded once per rule.
                 LibraryPaths libraryPaths = new LibraryPaths(dataDir);
-                LibraryFileManager libraryFileManager = new LibraryFileManager(new FileLibrarySerializer(), new PigmentsCore.Domains.Colors.MigrationManager(System.Array.Empty<ILibraryMigration>(), 1), libraryPaths);
+                LibraryFileManager libraryFileManager = new LibraryFileManager(new FileLibrarySerializer(), new MigrationManager(Array.Empty<ILibraryMigration>(), 1), libraryPaths);
 
                 // A missing color name falls back to red, and the library is set to ColorPresets
                 // either way.
@@ -365,7 +365,7 @@ namespace PigmentsCore.Domains.Rules
             };
             // The file is rewritten in place before the move, so a failed move leaves a version 1
             // file at the old path.
-            File.WriteAllText(oldPath, Newtonsoft.Json.JsonConvert.SerializeObject(newDto, Formatting.Indented));
+            File.WriteAllText(oldPath, JsonConvert.SerializeObject(newDto, Formatting.Indented));
 
             // Move to the new Config subfolder
             string configDir = Path.Combine(dataDir, "Config");

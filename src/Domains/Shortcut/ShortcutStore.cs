@@ -343,7 +343,7 @@ namespace PigmentsCore.Domains.Shortcut
         /// <summary>
         /// Gets all current shortcut assignments as a read-only dictionary.
         /// </summary>
-        public System.Collections.Generic.IReadOnlyDictionary<string, ColorShortcut> GetAll()
+        public IReadOnlyDictionary<string, ColorShortcut> GetAll()
         {
             _lock.EnterReadLock();
             try

@@ -20,7 +20,7 @@ namespace PigMent.Ui
             // ListLibraries is read once here, so libraries added after the control is built will
             // not appear until a new dropdown is created.
             IReadOnlyCollection<string> libraries = ColorStore.Instance.ListLibraries();
-            DropDown dropdown = new DropDown { Width = 200, Font = new Eto.Drawing.Font(SystemFont.Default, 12) };
+            DropDown dropdown = new DropDown { Width = 200, Font = new Font(SystemFont.Default, 12) };
             foreach (string lib in libraries)
             {
                 dropdown.Items.Add(lib);
