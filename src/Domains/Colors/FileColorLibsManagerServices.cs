@@ -10,9 +10,8 @@ namespace PigmentsCore.Domains.Colors
             var text = File.ReadAllText(path);
             // A file containing only the JSON literal null deserializes to null, which is reported
             // as a format error instead of being returned.
-            var dto = JsonConvert.DeserializeObject<LibraryFileDto>(text)
-                      ?? throw new JsonException("Invalid library file format.");
-            return dto;
+            return JsonConvert.DeserializeObject<LibraryFileDto>(text)
+                   ?? throw new JsonException("Invalid library file format.");
         }
 
         public void Save(string path, LibraryFileDto dto)
@@ -109,8 +108,7 @@ namespace PigmentsCore.Domains.Colors
                 {
                     // Listed names all have files, so this never goes through the default-creation
                     // path.
-                    var dto = LoadLibrary(libraryName);
-                    libraries[libraryName] = dto;
+                    libraries[libraryName] = LoadLibrary(libraryName);
                 }
                 catch (Exception)
                 {

@@ -97,14 +97,12 @@ namespace PigmentsCore.Domains.Colors
         public Dictionary<string, GradientLibraryFileDto> LoadAllGradientLibraries()
         {
             var libraries = new Dictionary<string, GradientLibraryFileDto>();
-            var libraryNames = _paths.AllGradientLibraryNames();
 
-            foreach (var libraryName in libraryNames)
+            foreach (var libraryName in _paths.AllGradientLibraryNames())
             {
                 try
                 {
-                    var library = LoadGradientLibrary(libraryName);
-                    libraries[libraryName] = library;
+                    libraries[libraryName] = LoadGradientLibrary(libraryName);
                 }
                 catch (Exception)
                 {
