@@ -208,7 +208,6 @@ namespace PigmentsCore.Domains.Colors
             };
         }
 
-        // Private helper methods
         private void PersistActiveLibrary()
         {
             var libraryDto = CreateLibraryDto(_activeLibraryName, GetActiveLibrary());

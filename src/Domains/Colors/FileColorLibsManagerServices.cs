@@ -130,7 +130,6 @@ namespace PigmentsCore.Domains.Colors
             // A missing file is not an error: a starter library is written to disk and returned.
             if (!File.Exists(path))
             {
-                // Return default library if file doesn't exist
                 return CreateDefaultLibrary(libraryName);
             }
 

@@ -67,9 +67,8 @@ namespace PigmentsCore.Domains.Rules
         /// <param name="baseDir">The base app data folder (expected to exist).</param>
         public RulePaths(string baseDir)
         {
-            // Ensure Config folder exists
-            Directory.CreateDirectory(Path.Combine(baseDir, "Config"));
             // The Config directory is created here so that later saves can write to it.
+            Directory.CreateDirectory(Path.Combine(baseDir, "Config"));
             File = Path.Combine(baseDir, "Config", "AutoColorRules.json");
         }
     }
@@ -127,7 +126,6 @@ namespace PigmentsCore.Domains.Rules
                 var dto = _serializer.Load(_filePath);
                 dto = _migrator.Migrate(dto);
                 _rules = dto.Rules ?? new List<ColorRule>();
-                // Always persist in the new format after migration sweep
                 if (dto.Version < _currentVersion)
                 {
 
@@ -328,7 +326,6 @@ namespace PigmentsCore.Domains.Rules
             // Any top-level JSON object counts as already migrated; only an array is treated as
             // the legacy format.
             string jsonText = File.ReadAllText(oldPath).Trim();
-            // If this is a v1 DTO, it should begin with '{'
             if (jsonText.StartsWith("{"))
                 return false;
 

@@ -70,10 +70,9 @@ namespace PigmentsCore.Domains.Shortcut
         /// <param name="baseDir">The base app data folder (expected to exist).</param>
         public ShortcutPaths(string baseDir)
         {
-            // Ensure Config folder exists
-            Directory.CreateDirectory(Path.Combine(baseDir, "Config"));
             // The Config folder is created before the path is returned, so a later save does not
             // fail for a missing directory.
+            Directory.CreateDirectory(Path.Combine(baseDir, "Config"));
             File = Path.Combine(baseDir, "Config", "ShortcutAssignments.json");
         }
     }
@@ -138,7 +137,6 @@ namespace PigmentsCore.Domains.Shortcut
                 // rather than keeping one of the entries.
                 _assignments = new ConcurrentDictionary<string, ColorShortcut>(
                     dto.Shortcuts.ToDictionary(s => s.Shortcut, s => s));
-                // Always persist in the new format after migration sweep
                 if (dto.Version < _currentVersion)
                 {
                     // The save happens only when the version is older, for example a version 0 file
@@ -296,7 +294,6 @@ namespace PigmentsCore.Domains.Shortcut
             // as already migrated. A top-level object without "version" is parsed as the legacy
             // dictionary.
             string jsonText = File.ReadAllText(oldPath).Trim();
-            // If this is a v1 DTO, it will start with '{' and contain "version"
             if (jsonText.StartsWith("{") && jsonText.Contains("\"version\""))
                 return false;
 
